@@ -1,0 +1,16 @@
+namespace Spine.Unity
+{
+    public interface ISkeletonAnimation
+    {
+        event UpdateBonesDelegate UpdateLocal;
+        event UpdateBonesDelegate UpdateWorld;
+        event UpdateBonesDelegate UpdateComplete;
+        void LateUpdate();
+        Skeleton Skeleton { get; }
+    }
+
+    /// <summary>
+    /// The sender is passed in, so one handler can serve several skeletons.
+    /// </summary>
+    public delegate void UpdateBonesDelegate(ISkeletonAnimation animatedSkeletonComponent);
+}

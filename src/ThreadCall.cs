@@ -1,0 +1,8 @@
+#define MANUAL
+using UnityEngine;
+using Framework.Core;
+
+/// <summary>
+/// The delegate takes no arguments, so callers must capture any state they need.
+/// </summary>
+public delegate void ThreadCallFunc();
