@@ -1,4 +1,3 @@
-using Framework.Core;
 using System;
 using System.Runtime.InteropServices;
 

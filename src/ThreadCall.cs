@@ -1,6 +1,5 @@
 #define MANUAL
 using UnityEngine;
-using Framework.Core;
 
 /// <summary>
 /// The delegate takes no arguments, so callers must capture any state they need.

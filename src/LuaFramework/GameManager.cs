@@ -110,6 +110,7 @@ namespace LuaFramework
             }
 
             U8SDK.SDKWrapper.Instance.Init();
+           inst.UpdateResource();
            inst.ExtractResource();
         }
 

@@ -95,7 +95,7 @@ U8_ORDER_URL = http://sdk-server.example:8080/u8server/pay/getOrderID";
                 .Append(appKey);
 
             // The MD5 hex digest is lowercased before sending.
-            string sign = Util.md5(sb.ToString()).ToLower();
+            string sign = Util.Md5(sb.ToString()).ToLower();
 
             form.AddField("sign", sign);
 

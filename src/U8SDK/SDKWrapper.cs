@@ -41,7 +41,12 @@ namespace U8SDK{
         {
             
             // Init must run before any other member, because sdk stays null until this line.
-            sdk = new SDKInterfaceAndroid();
+            if (Application.platform == RuntimePlatform.Android)
+                sdk = new SDKInterfaceAndroid();
+            else if (Application.platform == RuntimePlatform.IPhonePlayer)
+                sdk = new SDKInterfaceIOS();
+            else
+                sdk = new SDKInterfaceDefault();
             // Each handler field is read when the event fires, so the game may assign
             // OnAuthSuccess and the others after Init.
             SDKCallback.Instance.OnAuthSuccess = result =>
