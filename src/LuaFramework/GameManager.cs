@@ -603,9 +603,9 @@ namespace LuaFramework
                     {
                         string localfile = Util.dataPath + name;
 
-                        Util.RenameFile(localfile + ".temp", TrimFromUnderscore(localfile));
+                        Util.RenameFile(localfile + ".temp", Util.dataPath + TrimFromUnderscore(name));
 
-                        if (!Util.HasFile(TrimFromUnderscore(localfile)))
+                        if (!Util.HasFile(Util.dataPath + TrimFromUnderscore(name)))
                         {
                             Util.Log("UpdateResource not find " + localfile);
                             UpdateResourceFinish(false);

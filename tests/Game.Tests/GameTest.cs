@@ -27,11 +27,18 @@ public abstract class GameTest : IDisposable
         Application.platform = RuntimePlatform.WindowsPlayer;
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Application.logMessageReceived += OnLog;
-        Engine.Reset();
-        Main.inst = null;
         AndroidJavaObject.calls.Clear();
         AndroidJavaObject.returns.Clear();
         AudioSource.played.Clear();
+        Restart();
+    }
+
+    /// <summary>What a new start of the program clears: the scene, Lua and the GameManager.</summary>
+    protected void Restart()
+    {
+        Engine.Reset();
+        Main.inst = null;
+        logs.Clear();
         LuaManager.inst.Close();
         GameManager.inst = (GameManager)Activator.CreateInstance(typeof(GameManager), true);
     }

@@ -18,10 +18,7 @@ public class StartTests : GameTest
         Assert.Equal(File.ReadAllBytes(Packaged + "/lua.u3d"), File.ReadAllBytes(Util.dataPath + "lua.u3d"));
         var copied = File.GetLastWriteTimeUtc(Util.dataPath + "lua.u3d");
 
-        Engine.Reset();
-        LuaManager.inst.Close();
-        logs.Clear();
-        GameManager.inst = (GameManager)System.Activator.CreateInstance(typeof(GameManager), true);
+        Restart();
         StartupScene.Build();
         Run(() => Logged("Lua Main: the game starts"));
         Assert.False(Logged("ExtractFileTo"));
