@@ -1,4 +1,5 @@
-// Stand-ins for the two TCP servers, on 127.0.0.1: the version server (a 2-byte length and a
+// Stand-ins for the two TCP servers, on 127.0.0.1 (TcpStandIn, the listener the HTTP stand-ins
+// share too): the version server (a 2-byte length and a
 // ReqFullVersion each way; it answers with the versions it was given) and the game server (keeps
 // every frame a client sends: the 2-byte length, then that many bytes).
 using System;

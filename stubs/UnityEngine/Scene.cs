@@ -123,16 +123,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static void Destroy(Object obj)
-        {
-            if (obj is GameObject go)
-            {
-                go.SetActive(false);
-                foreach (Transform child in go.transform.children.ToList()) Destroy(child.gameObject);
-                Engine.objects.Remove(go);
-            }
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";

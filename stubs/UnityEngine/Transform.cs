@@ -1,12 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine): the transform tree and the value types.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal List<Transform> children = new List<Transform>();
         Transform parentTransform;
@@ -55,11 +54,6 @@ namespace UnityEngine
         public Transform FindChild(string path)
         {
             return Find(path);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToList().GetEnumerator();
         }
 
         internal override Component Copy()
