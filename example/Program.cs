@@ -63,8 +63,8 @@ public static class Program
         {
             // What the player would see: which of the start's objects are up, and the splash's alpha.
             var logo = GameObject.Find("Logo");
-            string now = string.Format("Splash {0}, MainPic {1}, Main {2}, splash alpha {3:F1}",
-                Active("Splash"), Active("MainPic"), Active("Main"), logo == null ? 0 : logo.GetComponent<Text>().alpha);
+            string now = string.Format("Splash {0}, MainPic {1}, Main {2}, splash alpha {3}",
+                Active("Splash"), Active("MainPic"), Active("Main"), logo == null ? "-" : logo.GetComponent<Text>().alpha.ToString("F1"));
             if (now != shown) Console.WriteLine("host: at " + Time.time.ToString("F2") + " s: " + (shown = now));
         });
         Console.WriteLine(Engine.QuitRequested ? "host: the game quit" : "host: stopped after " + seconds + " s");
