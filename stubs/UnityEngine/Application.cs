@@ -77,7 +77,7 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             Console.WriteLine("[" + type + "] " + text);
-            var entry = (text, Application.listening ? Environment.StackTrace : "", type);
+            var entry = (text, Application.listening ? new System.Diagnostics.StackTrace(2, true).ToString() : "", type);
             if (Thread.CurrentThread.ManagedThreadId == Engine.mainThread) Application.Raise(entry.Item1, entry.Item2, type);
             else queued.Enqueue(entry);
         }
