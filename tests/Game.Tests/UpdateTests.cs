@@ -44,6 +44,7 @@ public class UpdateTests : GameTest
             StartGame();
             var check = new ConnectUpdate();
             check.ConnectUpdateServer("127.0.0.1", server.Port, 7, 2);
+            Run(() => server.requests.Count == 1);
             check.TimeOut();
             check.TimeOut();
             Engine.RunUntil(() => false, 1);
