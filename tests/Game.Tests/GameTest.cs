@@ -71,6 +71,15 @@ public abstract class GameTest : IDisposable
         LuaManager.inst.Start();
     }
 
+    /// <summary>A package of the game's own: the packaged lua bundle and this list.</summary>
+    protected static void Package(string assetsList)
+    {
+        Directory.CreateDirectory(Root + "/package");
+        File.Copy(Packaged + "/lua.u3d", Root + "/package/lua.u3d", true);
+        File.WriteAllText(Root + "/package/AssetsList.ini", assetsList);
+        Application.streamingAssetsPath = Root + "/package";
+    }
+
     protected static void Run(Func<bool> done)
     {
         Assert.True(Engine.RunUntil(done), "timed out");

@@ -29,14 +29,11 @@ public class StartTests : GameTest
     /// <summary>A package whose list names a bundle it lacks, to be had from the CDN stand-in.</summary>
     CdnServer MissingBundle(bool inCdn)
     {
-        string package = Root + "/package", cdn = Root + "/cdn";
-        Directory.CreateDirectory(package);
+        string cdn = Root + "/cdn";
         Directory.CreateDirectory(cdn);
-        File.Copy(Packaged + "/lua.u3d", package + "/lua.u3d");
         if (inCdn) WriteLuaBundle(cdn + "/extra.u3d", "");
         var server = new CdnServer(cdn);
-        File.WriteAllText(package + "/AssetsList.ini", "AssetsUrl=" + server.Url + "\nAssetsVersion=1\nlua.u3d=1\nextra.u3d=1\n");
-        Application.streamingAssetsPath = package;
+        Package("AssetsUrl=" + server.Url + "\nAssetsVersion=1\nlua.u3d=1\nextra.u3d=1\n");
         Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
         StartupScene.Build();
         Run(() => Main.inst != null && Main.inst.isShowMsgBox);

@@ -68,12 +68,8 @@ public class UpdateTests : GameTest
     /// <summary>The package's list and lua bundle, and the start with a version server's answer.</summary>
     void StartWithAnswer(int big, int asset, string serverList)
     {
-        string package = Root + "/package";
-        Directory.CreateDirectory(package);
-        File.Copy(Packaged + "/lua.u3d", package + "/lua.u3d", true);
-        File.WriteAllText(package + "/AssetsList.ini", "AssetsUrl=" + cdn.Url + "\nAssetsVersion=1\nlua.u3d=h1,100\n");
+        Package("AssetsUrl=" + cdn.Url + "\nAssetsVersion=1\nlua.u3d=h1,100\n");
         if (serverList != null) File.WriteAllText(cdnRoot + "/AssetsList_" + asset + ".ini", "AssetsUrl=" + cdn.Url + "\nAssetsVersion=" + asset + "\n" + serverList);
-        Application.streamingAssetsPath = package;
         StartupScene.Build();
         Run(() => Main.inst != null);
         GameManager.inst.CheckVersion(big, asset, 0);
