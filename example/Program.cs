@@ -10,7 +10,7 @@ public static class StartupScene
 {
     /// <summary>
     /// The splash (lanch) with its picture, the inactive main object with Main and its message box,
-    /// and QPWX with the platform scripts.
+    /// QPWX with the platform scripts, and GameManager with the iOS bridge its callback names.
     /// </summary>
     public static void Build()
     {
@@ -36,7 +36,8 @@ public static class StartupScene
         main.okButton = Child<Button>(main.msgBox, "OK");
         main.cancelButton = Child<Button>(main.msgBox, "Cancel");
 
-        new GameObject("QPWX", typeof(QPWX), typeof(WeiXinUtl), typeof(VoiceChatUtl), typeof(XcodeSDKManager));
+        new GameObject("QPWX", typeof(QPWX), typeof(WeiXinUtl), typeof(VoiceChatUtl));
+        new GameObject("GameManager", typeof(XcodeSDKManager));
     }
 
     static T Child<T>(GameObject parent, string name) where T : Component

@@ -58,7 +58,7 @@ namespace UnityEngine.UI
         {
             from = this.alpha;
             unscaled = ignoreTimeScale;
-            start = Now;
+            start = Now - (unscaled ? 1f / 60 : Time.deltaTime); // the first frame's step is taken on the call
             to = alpha;
             this.duration = duration;
         }

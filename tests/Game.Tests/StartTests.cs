@@ -26,6 +26,20 @@ public class StartTests : GameTest
         Assert.Equal(copied, File.GetLastWriteTimeUtc(Util.dataPath + "lua.u3d"));
     }
 
+    [Fact]
+    public void TheSplashFadesInFromItsFirstAlphaAndTheIosAnswersReachTheirObject()
+    {
+        StartupScene.Build();
+        Run(() => GameObject.Find("MainPic") != null);
+        var logo = GameObject.Find("Logo").GetComponent<UnityEngine.UI.Text>();
+        Assert.InRange(logo.alpha, 0.35f, 0.37f);
+        Run(() => GameObject.Find("Splash") == null);
+        Assert.Equal(1.5f, logo.alpha);
+
+        GameObject.Find("GameManager").SendMessage("GetUserDataCallBack", "user data");
+        Assert.True(Logged("Get Data=user data"));
+    }
+
     /// <summary>A package whose list names a bundle it lacks, to be had from the CDN stand-in.</summary>
     CdnServer MissingBundle(bool inCdn)
     {
