@@ -39,11 +39,13 @@ public class U8Tests : GameTest
         SDKWrapper.Instance.OnSDKLogin = s => events += "login " + s + ";";
         SDKWrapper.Instance.OnSDKLogout = () => events += "logout;";
         SDKWrapper.Instance.OnSwitchLogin = r => events += "switch " + r.userID + ";";
-        SDKCallback.Instance.OnAuthSuccess(new SDKLoginResult { userID = "1" });
-        SDKCallback.Instance.OnSDKLogin("2");
-        SDKCallback.Instance.OnLogout();
-        SDKCallback.Instance.OnSwitchLogin(new SDKLoginResult { userID = "3" });
+        var callback = GameObject.Find("SDKCallback");
+        callback.SendMessage("OnLoginSuc", "{\"userID\":\"1\"}");
+        callback.SendMessage("OnSDKLoginData", "2");
+        callback.SendMessage("OnLogoutSuc", "");
+        callback.SendMessage("OnSwitchLoginSuc", "{\"userID\":\"3\"}");
         Assert.Equal("auth 1;login 2;logout;switch 3;", events);
+        Assert.True(SDKWrapper.Instance.LoginResult.isSwitchAccount);
 
         Application.platform = RuntimePlatform.Android;
         SDKWrapper.Instance.Init();
@@ -71,6 +73,28 @@ public class U8Tests : GameTest
             Assert.Equal("1002", pay.orderID);
             Assert.Equal("money=600", pay.extension);
             Assert.Equal("600", server.received.Last()["money"]);
+        }
+    }
+
+    [Fact]
+    public void OnAndroidTheChannelLoginAnswerArrivesAndTheOrderGoesToTheActivity()
+    {
+        using (var server = new AccountServer(AppKey))
+        {
+            Application.platform = RuntimePlatform.Android;
+            StartGameThrough(server.Url);
+            var callback = GameObject.Find("SDKCallback");
+            callback.SendMessage("OnLoginSuc", "not json");
+            Assert.True(Logged("the login answer is no JSON object: not json"));
+            callback.SendMessage("OnLoginSuc", "{\"userID\":\"u77\",\"sdkUserID\":\"s77\",\"token\":\"t77\"}");
+            Assert.Equal(1, Count("Lua login"));
+            Assert.True(Logged("Lua login: u77"));
+            Assert.Equal("t77", SDKWrapper.Instance.LoginResult.token);
+
+            SDKWrapper.Instance.ReqOrder("http://sdk-server.example:8080/u8server/pay/getOrderID", AppKey, new SDKPayParams { productId = "p1", price = 6 }, SDKWrapper.Instance.Pay);
+            Run(() => AndroidJavaObject.calls.Any(c => c.method == "pay"));
+            Assert.Equal("u77", server.received.Single()["userID"]);
+            Assert.Contains("\"orderID\":\"1001\"", (string)AndroidJavaObject.calls.Last().args[0]);
         }
     }
 
