@@ -24,7 +24,6 @@ namespace U8SDK
         public SDKLogoutHandler OnLogout;
         public SDKSwitchLoginHandler OnSwitchLogin;
 
-        /// <summary>The login answer: JSON with the SDKLoginResult fields.</summary>
         void OnLoginSuc(string json)
         {
             var result = ParseLoginResult(json, false);
@@ -39,7 +38,6 @@ namespace U8SDK
                 OnSwitchLogin(result);
         }
 
-        /// <summary>The channel's own login data, handed on as it came.</summary>
         void OnSDKLoginData(string data)
         {
             if (OnSDKLogin != null)
@@ -53,8 +51,8 @@ namespace U8SDK
         }
 
         /// <summary>
-        /// Reads the fields the answer holds and stores the result as the wrapper's LoginResult
-        /// before a handler runs; an answer that is no JSON object is logged and gives null.
+        /// The answer's SDKLoginResult fields, kept as the wrapper's LoginResult before a handler
+        /// runs; an answer that is no JSON object is logged and gives null.
         /// </summary>
         static SDKLoginResult ParseLoginResult(string json, bool isSwitchAccount)
         {

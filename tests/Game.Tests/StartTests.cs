@@ -8,15 +8,21 @@ using Xunit;
 public class StartTests : GameTest
 {
     [Fact]
-    public void TheStartReachesLuaMainAndASecondStartCopiesNothing()
+    public void TheSplashFadesInThenLuaMainRunsAndASecondStartCopiesNothing()
     {
         StartupScene.Build();
+        Run(() => GameObject.Find("MainPic") != null);
+        var logo = GameObject.Find("Logo").GetComponent<UnityEngine.UI.Text>();
+        Assert.InRange(logo.alpha, 0.35f, 0.37f);
         Run(() => Logged("Lua Main: the game starts"));
+        Assert.Equal(1.5f, logo.alpha);
         Assert.Null(GameObject.Find("Splash"));
         Assert.NotNull(GameObject.Find("Main"));
         Assert.True(File.Exists(Util.dataPath + "AssetsList.ini"));
         Assert.Equal(File.ReadAllBytes(Packaged + "/lua.u3d"), File.ReadAllBytes(Util.dataPath + "lua.u3d"));
         var copied = File.GetLastWriteTimeUtc(Util.dataPath + "lua.u3d");
+        GameObject.Find("GameManager").SendMessage("GetUserDataCallBack", "user data");
+        Assert.True(Logged("Get Data=user data"));
 
         Restart();
         StartupScene.Build();
@@ -24,20 +30,6 @@ public class StartTests : GameTest
         Assert.False(Logged("ExtractFileTo"));
         Assert.True(Logged("1111Util.dataPath + name:" + Util.dataPath + "lua.u3d"));
         Assert.Equal(copied, File.GetLastWriteTimeUtc(Util.dataPath + "lua.u3d"));
-    }
-
-    [Fact]
-    public void TheSplashFadesInFromItsFirstAlphaAndTheIosAnswersReachTheirObject()
-    {
-        StartupScene.Build();
-        Run(() => GameObject.Find("MainPic") != null);
-        var logo = GameObject.Find("Logo").GetComponent<UnityEngine.UI.Text>();
-        Assert.InRange(logo.alpha, 0.35f, 0.37f);
-        Run(() => GameObject.Find("Splash") == null);
-        Assert.Equal(1.5f, logo.alpha);
-
-        GameObject.Find("GameManager").SendMessage("GetUserDataCallBack", "user data");
-        Assert.True(Logged("Get Data=user data"));
     }
 
     /// <summary>A package whose list names a bundle it lacks, to be had from the CDN stand-in.</summary>
