@@ -15,7 +15,7 @@ namespace LuaInterface
 {
     public class LuaException : Exception
     {
-        public LuaException(string message, Exception inner = null) : base(message, inner) { }
+        public LuaException(string message) : base(message) { }
     }
 
     [AttributeUsage(AttributeTargets.All)]
@@ -118,8 +118,6 @@ return wrap, class, { __gc = gc, __cs = true, __tostring = wrap(tostr) }";
             wrapRef = lua.Ref(LuaRegistry.Index);
         }
 
-        public IntPtr L { get { return lua.Handle; } }
-
         internal static LuaState Get(IntPtr L)
         {
             return states[Lua.FromIntPtr(L).MainThread.Handle];
@@ -173,9 +171,9 @@ return wrap, class, { __gc = gc, __cs = true, __tostring = wrap(tostr) }";
             if (message != null) throw new LuaException(message);
         }
 
-        public void DoString(string chunk, string chunkName = "LuaState.cs")
+        public void DoString(string chunk)
         {
-            Run(lua.LoadString(chunk, chunkName));
+            Run(lua.LoadString(chunk, "LuaState.cs"));
         }
 
         public void DoFile(string fileName)
@@ -186,7 +184,7 @@ return wrap, class, { __gc = gc, __cs = true, __tostring = wrap(tostr) }";
         }
 
         /// <summary>Finds a global function by a dotted name such as "UpdateManager.ConnectUpdateCallBack".</summary>
-        public LuaFunction GetFunction(string name, bool beLogMiss = true)
+        public LuaFunction GetFunction(string name)
         {
             int top = lua.GetTop();
             string[] path = name.Split('.');
@@ -202,7 +200,7 @@ return wrap, class, { __gc = gc, __cs = true, __tostring = wrap(tostr) }";
                 lua.PushCopy(-1);
                 func = new LuaFunction(lua.Ref(LuaRegistry.Index), this);
             }
-            else if (beLogMiss)
+            else
             {
                 UnityEngine.Debug.LogWarning("Lua function " + name + " not exists");
             }
@@ -211,7 +209,7 @@ return wrap, class, { __gc = gc, __cs = true, __tostring = wrap(tostr) }";
         }
 
         /// <summary>Starts a class table: its functions, and fields read and written through getters and setters.</summary>
-        public void BeginClass(Type t, Type baseType, string name = null)
+        public void BeginClass(Type t, Type baseType, string name)
         {
             classType = t;
             classTop = lua.GetTop();
@@ -368,8 +366,7 @@ return wrap, class, { __gc = gc, __cs = true, __tostring = wrap(tostr) }";
                 case bool b: lua.PushBoolean(b); break;
                 case char c: lua.PushInteger(c); break;
                 case float _:
-                case double _:
-                case decimal _: lua.PushNumber(Convert.ToDouble(value)); break;
+                case double _: lua.PushNumber(Convert.ToDouble(value)); break;
                 case LuaFunction f: lua.RawGetInteger(LuaRegistry.Index, f.reference); break;
                 default:
                     if (value is Enum || value.GetType().IsPrimitive) lua.PushInteger(Convert.ToInt64(value));

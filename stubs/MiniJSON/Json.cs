@@ -72,14 +72,8 @@ namespace MiniJSON
                     }
                     w.WriteEndObject();
                     break;
-                case IList list:
-                    w.WriteStartArray();
-                    foreach (object item in list) Write(w, item);
-                    w.WriteEndArray();
-                    break;
                 case float _:
-                case double _:
-                case decimal _: w.WriteNumberValue(Convert.ToDouble(value)); break;
+                case double _: w.WriteNumberValue(Convert.ToDouble(value)); break;
                 default:
                     if (value.GetType().IsPrimitive && !(value is char)) w.WriteNumberValue(Convert.ToInt64(value));
                     else w.WriteStringValue(value.ToString());

@@ -7,18 +7,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class AndroidJavaException : Exception
-    {
-        public AndroidJavaException(string message) : base(message) { }
-    }
-
     public class AndroidJavaObject : IDisposable
     {
         public static readonly List<(string className, string method, object[] args)> calls = new List<(string, string, object[])>();
         public static readonly Dictionary<string, object> returns = new Dictionary<string, object>();
         readonly string className;
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             this.className = className;
         }
@@ -36,10 +31,10 @@ namespace UnityEngine
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(methodName, args); }
         public void CallStatic(string methodName, params object[] args) { Answer<object>(methodName, args); }
 
+        /// <summary>A static field holds an object of the Java side (the current activity).</summary>
         public T GetStatic<T>(string fieldName)
         {
-            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(className + "." + fieldName);
-            return Answer<T>(fieldName, new object[0]);
+            return (T)(object)new AndroidJavaObject(className + "." + fieldName);
         }
 
         public void Dispose()

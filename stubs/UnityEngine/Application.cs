@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        static string data = AppContext.BaseDirectory.TrimEnd('/');
+        static readonly string data = AppContext.BaseDirectory.TrimEnd('/');
         static string streaming, persistent;
         static readonly HashSet<UserAuthorization> granted = new HashSet<UserAuthorization>();
 
@@ -24,7 +24,7 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; }
 
-        public static string dataPath { get { return data; } set { data = value; } }
+        public static string dataPath { get { return data; } }
         public static string streamingAssetsPath { get { return streaming ?? data + "/StreamingAssets"; } set { streaming = value; } }
         public static string persistentDataPath { get { return persistent ?? data + "/persistent"; } set { persistent = value; } }
 
@@ -93,7 +93,7 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float timeScale { get; set; } = 1;
+        public static float timeScale { get; } = 1;
         public static int frameCount { get; internal set; }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): textures, sound and the devices. The devices are
-// settings of the host: the microphone hears `samples` (or a WAV file), the camera sees `picture`,
+// settings of the host: the microphone hears `samples`, the camera sees `picture`,
 // the speaker keeps what was played, and the screen (nothing is rendered) reads back blank.
 using System;
 using System.Collections.Generic;
@@ -79,12 +79,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite { texture = texture };
         }
     }
 
@@ -128,29 +126,13 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { played.Add(clip); }
     }
 
-    /// <summary>One device; it hears `samples` (or a 16-bit PCM WAV file), at the frequency asked.</summary>
+    /// <summary>One device; it hears `samples`, at the frequency asked.</summary>
     public static class Microphone
     {
         public static string[] devices = { "Microphone" };
         public static float[] samples = new float[0];
         static AudioClip recording;
         static float startedAt;
-
-        public static void UseWav(string path)
-        {
-            byte[] wav = File.ReadAllBytes(path);
-            int channels = 1;
-            for (int i = 12; i + 8 <= wav.Length; i += 8 + BitConverter.ToInt32(wav, i + 4))
-            {
-                string chunk = System.Text.Encoding.ASCII.GetString(wav, i, 4);
-                if (chunk == "fmt ") channels = BitConverter.ToInt16(wav, i + 10);
-                if (chunk != "data") continue;
-                int count = Math.Min(BitConverter.ToInt32(wav, i + 4), wav.Length - i - 8) / 2 / channels;
-                samples = new float[count];
-                for (int n = 0; n < count; n++) samples[n] = BitConverter.ToInt16(wav, i + 8 + n * 2 * channels) / 32768f;
-                return;
-            }
-        }
 
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
@@ -193,11 +175,10 @@ namespace UnityEngine
         }
 
         public static WebCamDevice[] devices { get { return new[] { new WebCamDevice { name = "Camera" } }; } }
-        public bool isPlaying { get; private set; }
         public override int width { get { return picture.width; } }
         public override int height { get { return picture.height; } }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public Color32[] GetPixels32() { return picture.GetPixels32(); }
     }
 

@@ -104,14 +104,8 @@ namespace UnityEngine
     {
         public string name { get; set; }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Instantiate((Object)original);
-        }
-
         public static Object Instantiate(Object original)
         {
-            if (original is Component c) return c.gameObject.Clone(null).GetComponent(c.GetType());
             return ((GameObject)original).Clone(null);
         }
 
@@ -182,18 +176,18 @@ namespace UnityEngine
             return components.FirstOrDefault(type.IsInstanceOfType);
         }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        public T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>();
-            Collect(list, includeInactive);
+            Collect(list);
             return list.ToArray();
         }
 
-        void Collect<T>(List<T> list, bool includeInactive)
+        void Collect<T>(List<T> list)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!activeInHierarchy) return;
             list.AddRange(components.OfType<T>());
-            foreach (Transform child in transform.children) child.gameObject.Collect(list, includeInactive);
+            foreach (Transform child in transform.children) child.gameObject.Collect(list);
         }
 
         public T AddComponent<T>() where T : Component
@@ -245,11 +239,10 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
-        public new string name { get { return gameObject.name; } set { gameObject.name = value; } }
+        public new string name { get { return gameObject.name; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
 
         internal virtual Component Copy()
         {
@@ -261,21 +254,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool on = true;
         internal bool awake, started;
 
-        public bool enabled
-        {
-            get { return on; }
-            set
-            {
-                if (on == value) return;
-                on = value;
-                if (awake && gameObject.activeInHierarchy) Message(value ? "OnEnable" : "OnDisable");
-            }
-        }
-
-        public bool isActiveAndEnabled { get { return on && awake && gameObject.activeInHierarchy; } }
+        public bool isActiveAndEnabled { get { return awake && gameObject.activeInHierarchy; } }
 
         internal void Activate(bool nowActive)
         {
@@ -284,7 +265,7 @@ namespace UnityEngine
                 awake = true;
                 Message("Awake");
             }
-            if (on && awake) Message(nowActive ? "OnEnable" : "OnDisable");
+            if (awake) Message(nowActive ? "OnEnable" : "OnDisable");
         }
 
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -384,7 +365,6 @@ namespace UnityEngine
             if (wait is WaitForSeconds) return Time.time >= resumeAt;
             if (wait is AsyncOperation op) return op.isDone;
             if (wait is CustomYieldInstruction y) return !y.keepWaiting;
-            if (wait is Coroutine c) return c.done;
             return true;
         }
 

@@ -12,11 +12,7 @@ namespace UnityEngine
         public Vector3 position;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get { return parentTransform; }
-            set { SetParent(value); }
-        }
+        public Transform parent { get { return parentTransform; } }
 
         public int childCount { get { return children.Count; } }
 
@@ -90,7 +86,6 @@ namespace UnityEngine
         }
 
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
     }
 
     public struct Vector3
@@ -115,8 +110,6 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return a * d; }
-        public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
     public struct Rect
@@ -156,7 +149,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4
@@ -165,25 +157,21 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0,
-        OSXPlayer = 1,
         WindowsPlayer = 2,
         WindowsEditor = 7,
         IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13
+        Android = 11
     }
 
     public enum NetworkReachability
     {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
+        ReachableViaCarrierDataNetwork = 1,
+        ReachableViaLocalAreaNetwork = 2
     }
 
     public enum UserAuthorization
     {
-        WebCam = 1,
-        Microphone = 2
+        WebCam = 1
     }
 
     public enum TextureFormat
@@ -194,9 +182,7 @@ namespace UnityEngine
 
     public enum ScaleMode
     {
-        StretchToFill,
-        ScaleAndCrop,
-        ScaleToFit
+        ScaleToFit = 2
     }
 
     public static class SleepTimeout

@@ -23,11 +23,9 @@ namespace UnityEngine
 
         public WWW(string url, WWWForm form)
         {
-            this.url = url;
             request = Task.Run(() => Fetch(url, form));
         }
 
-        public string url { get; private set; }
         public bool isDone { get { return request.IsCompleted; } }
         public override bool keepWaiting { get { return !isDone; } }
         public byte[] bytes { get { return request.Result.bytes ?? new byte[0]; } }

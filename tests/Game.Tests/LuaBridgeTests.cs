@@ -130,7 +130,7 @@ public class LuaBridgeTests : GameTest
             LuaDLL.lua_pushstring(TryCatch.L, text + "!");
             TryCatch.ret = 1;
         }, "Shout", true);
-        Lua.BeginClass(typeof(LuaBridgeTests), typeof(object));
+        Lua.BeginClass(typeof(LuaBridgeTests), typeof(object), null);
         Lua.RegFunction("Shout", shout.luaCsFunc);
         Lua.EndClass();
         object[] r = Eval("return LuaBridgeTests.Shout('hi'), select('#', LuaBridgeTests.Shout('boom')), LuaBridgeTests.Shout('again')");

@@ -138,7 +138,7 @@ public class U8Tests : GameTest
     {
         Application.platform = RuntimePlatform.Android;
         AndroidJavaObject.returns["getChannelID"] = 5;
-        AndroidJavaObject.returns["isSupportExit"] = new AndroidJavaException("java.lang.NoSuchMethodError");
+        AndroidJavaObject.returns["isSupportExit"] = new System.Exception("java.lang.NoSuchMethodError");
         var w = SDKWrapper.Instance;
         w.Init();
         w.Login();

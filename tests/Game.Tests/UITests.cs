@@ -43,7 +43,7 @@ public class UITests : GameTest
         Assert.Equal(0, hud.showText.childCount);
         Debug.Log("pooled");
         Engine.Frame();
-        Assert.Equal(13, panel.GetComponentsInChildren<Text>(true).Length);
+        Assert.Equal(13, panel.childCount);
 
         hud.Showstacktrace = true;
         Debug.Log("traced");
@@ -62,7 +62,7 @@ public class UITests : GameTest
         Assert.StartsWith("verts:12.5  tris:1  bones:2\n", hud.fpsText.text);
         Assert.Matches(@"\n\d+MB/\d+MB\n60.00FPS$", hud.fpsText.text);
 
-        hud.enabled = false;
+        hud.gameObject.SetActive(false);
         Debug.Log("unseen");
         Engine.Frame();
         Assert.DoesNotContain(hud.showText.GetComponentsInChildren<Text>(), t => t.text.Contains("unseen"));
@@ -146,9 +146,9 @@ public class UITests : GameTest
         listener.OnValueChange = LuaManager.inst.lua.GetFunction("OnToggle");
         toggle.isOn = true;
         Assert.True(Logged("toggle: Sound (UnityEngine.GameObject) true"));
-        listener.enabled = false;
+        listener.gameObject.SetActive(false);
         toggle.isOn = false;
-        listener.enabled = true;
+        listener.gameObject.SetActive(true);
         toggle.isOn = true;
         Assert.Equal(2, Count("toggle:"));
     }

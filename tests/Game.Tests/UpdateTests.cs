@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LuaFramework;
@@ -78,12 +77,10 @@ public class UpdateTests : GameTest
     [Fact]
     public void HotUpdateDownloadsChangedBundlesBeforeTheGameStarts()
     {
-        var progress = new List<object>();
-        MessageCenter.AddListener("RunProgress", progress.Add);
         WriteLuaBundle(cdnRoot + "/lua_h2.u3d", UpdatedMain);
         StartWithAnswer(3, 2, "lua_h2.u3d=h2,100\n");
         Run(() => Logged("Lua Main: updated"));
-        Assert.Contains("正在下载更新... (0/1) 100%", progress);
+        Assert.True(Logged("RunProgress: 正在下载更新... (0/1) 100%"));
         Assert.Equal(File.ReadAllBytes(cdnRoot + "/lua_h2.u3d"), File.ReadAllBytes(Util.dataPath + "lua.u3d"));
         Assert.False(File.Exists(Util.dataPath + "lua_h2.u3d.temp"));
         string list = File.ReadAllText(Util.dataPath + "AssetsList.ini");
