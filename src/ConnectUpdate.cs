@@ -82,6 +82,7 @@ public class ConnectUpdate
         }
 
         Util.LogError("版本服务器没有返回消息，不求等了！");
+        DisConnect();
     }
 
     /// <summary>
@@ -122,7 +123,10 @@ public class ConnectUpdate
                             new AsyncCallback(RecvHeader), clientSocket);
         }
         else
+        {
             Util.LogError("连接版本服务器失败！");
+            clientSocket.Close();
+        }
     }
 
     private void RecvHeader(IAsyncResult aResult)
@@ -133,7 +137,13 @@ public class ConnectUpdate
             {
                 return;
             }
-            lLen += clientSocket.EndReceive(aResult);
+            int received = clientSocket.EndReceive(aResult);
+            if (received == 0)
+            {
+                DisConnect();
+                return;
+            }
+            lLen += received;
             if (lLen == 2)
             {
                 lLen = 0;
@@ -171,7 +181,13 @@ public class ConnectUpdate
                 return;
             }
             SocketData SocketDataCallback = asyncConnect.AsyncState as SocketData;
-            SocketDataCallback.nowSize += clientSocket.EndReceive(asyncConnect);
+            int received = clientSocket.EndReceive(asyncConnect);
+            if (received == 0)
+            {
+                DisConnect();
+                return;
+            }
+            SocketDataCallback.nowSize += received;
             if (SocketDataCallback.nowSize == SocketDataCallback.bodySize)
             {
                 //保存数据到缓存
@@ -256,7 +272,8 @@ public class ConnectUpdate
     {
         if (clientSocket != null)
         {
-            clientSocket.Disconnect(true);
+            if (clientSocket.Connected)
+                clientSocket.Disconnect(true);
             clientSocket.Close();
             Util.Log("已经成功断开与版本服务连接！");
         }

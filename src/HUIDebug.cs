@@ -129,7 +129,7 @@ public class HUIDebug : MonoBehaviour
         timeleft -= Time.deltaTime;
         // Sums the per-frame rate scaled by timeScale, then averages it. Frames of 0.02 s at
         // timeScale 1 read 50.00FPS; at timeScale 0 the reading is 0.
-        accum += Time.timeScale / Time.deltaTime;
+        accum += Time.deltaTime > 0 ? Time.timeScale / Time.deltaTime : 0;
         ++frames;
         if (timeleft < 0)
         {

@@ -91,10 +91,10 @@ public class QPWX : AndroidBehaviour<QPWX>
         // On other platforms, the editor included, the request is only logged and nothing is sent.
         if (Application.platform == RuntimePlatform.Android)
         {
-            var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             // The current activity must expose a WeiXin method that takes one string.
-            var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-            activity.Call("WeiXin", QPJson);
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+                activity.Call("WeiXin", QPJson);
         }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
@@ -261,8 +261,8 @@ public class QPWX : AndroidBehaviour<QPWX>
     /// </summary>
     public void WebCallBack()
     {
-        // This skips the editor and desktop players.
-        if (Application.isMobilePlatform)
+        // Only the iOS player binary has this entry point.
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
             WebCallBackTest();
         }

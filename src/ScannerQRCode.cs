@@ -40,6 +40,14 @@ public class ScannerQRCode : MonoBehaviour {
         }
     }
 
+    void OnEnable() {
+        if (isScan) webCameraTexture.Play();
+    }
+
+    void OnDisable() {
+        if (webCameraTexture != null) webCameraTexture.Stop();
+    }
+
     void OnGUI() {
         if (isScan) {
             timer = timer + Time.deltaTime;

@@ -69,9 +69,9 @@ public class SpeexInterface{
             SpeexInterface.encoder_init_v(quality,code);
             SpeexInterface.decoder_init();
         }
-        catch
+        catch (Exception e)
         {
-            
+            UnityEngine.Debug.LogError(e.ToString());
         }
     }
     //销毁Speex库

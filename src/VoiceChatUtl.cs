@@ -274,8 +274,9 @@ public class VoiceChatUtl : MonoBehaviour
 	void Update()
 	{
 		if (voiceCacheList != null && voiceCacheList.Count > 0) {
-			CollectClipData(voiceCacheList[0]);
+			byte[] data = voiceCacheList[0];
 			voiceCacheList.RemoveAt(0);
+			CollectClipData(data);
 		}
 	}
 

@@ -163,6 +163,7 @@ public class WeiXinUtl : MonoBehaviour
 		texture.ReadPixels(new Rect(0, 0, width, height), 0, 0, true);
 		texture.Apply();
 		byte[] bytes  = texture.EncodeToJPG(picquality);
+		Destroy(texture);
 		LuaFramework.Util.WriteBytes(picfilepath, bytes);
 		LuaFramework.Util.Log("截屏完成："+ picfilepath);
 		ShowTip(GameTip.WEIXIN_WAITING, 2);

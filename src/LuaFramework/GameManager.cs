@@ -372,6 +372,7 @@ namespace LuaFramework
                             bundle = req.assetBundle;
                         }
                     }
+                    www.Dispose();
                 }
                 if (!isFiles)
                 {
@@ -811,7 +812,8 @@ namespace LuaFramework
             if (needDownloadFiles.Count > 0)
             {
                 yield return NoWifiConfirm();
-                yield return NeedConfirm("需要更新资源， 是否更新？");
+                if (isConfirmOk)
+                    yield return NeedConfirm("需要更新资源， 是否更新？");
                 if (isConfirmOk)
                 {
                     ABDownloadProgress pro = new ABDownloadProgress();
@@ -823,6 +825,7 @@ namespace LuaFramework
                     if (failDownloadFiles.Count > 0)
                     {
                         Debug.LogError("---------有资源下载失败 :" + failDownloadFiles.Count);
+                        startCllback.Call("noRemoteCfg");
                         yield break;
                     }
 
@@ -835,6 +838,7 @@ namespace LuaFramework
                         if (!Util.HasFile(localfile))
                         {
                             Util.LogError("----UpdateResource not find " + localfile);
+                            startCllback.Call("noRemoteCfg");
                             yield break;
                         }
 
@@ -849,6 +853,7 @@ namespace LuaFramework
                 }
                 else
                 {
+                    startCllback.Call("noRemoteCfg");
                     yield break;
                 }
             }
@@ -873,10 +878,11 @@ namespace LuaFramework
         {
             startCllback.Call(0);
             int abDownloaded = 0;
+            MessageFunc comp = new MessageFunc(new CSFunction(pro.CompleteFunc));
             foreach (string name in needDownloadFiles)
             {
                 pro.current = abDownloaded;
-                yield return DownloadModuleFile(moduleDownloadUrl, gameName, name, ".temp");
+                yield return DownloadModuleFile(moduleDownloadUrl, gameName, name, ".temp", comp);
                 if (!string.IsNullOrEmpty(pro.error))
                 {
                     failDownloadFiles.Add(name);
@@ -890,9 +896,9 @@ namespace LuaFramework
             }
         }
 
-        IEnumerator DownloadModuleFile(string moduleDownloadUrl, string gameName, string name, string ext = "")
+        IEnumerator DownloadModuleFile(string moduleDownloadUrl, string gameName, string name, string ext = "", MessageFunc onComplete = null)
         {
-            yield return ThreadManager.DownloadFile(moduleDownloadUrl + name, Util.dataPath + gameName + "/" + name + ext, null, null);
+            yield return ThreadManager.DownloadFile(moduleDownloadUrl + name, Util.dataPath + gameName + "/" + name + ext, onComplete, null);
         }
 
 

@@ -99,6 +99,7 @@ namespace UnityEngine
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
+            if (lengthSamples <= 0) throw new ArgumentException("Length of created clip must be larger than 0");
             return new AudioClip { name = name, data = new float[lengthSamples * channels], channels = channels, frequency = frequency };
         }
 
@@ -165,10 +166,11 @@ namespace UnityEngine
         public string name { get; internal set; }
     }
 
-    /// <summary>One camera; its frames are `picture`.</summary>
+    /// <summary>One camera; its frames are `picture`; `on` while a texture plays it.</summary>
     public class WebCamTexture : Texture
     {
         public static Texture2D picture = new Texture2D(64, 64);
+        public static bool on { get; private set; }
 
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
@@ -177,8 +179,8 @@ namespace UnityEngine
         public static WebCamDevice[] devices { get { return new[] { new WebCamDevice { name = "Camera" } }; } }
         public override int width { get { return picture.width; } }
         public override int height { get { return picture.height; } }
-        public void Play() { }
-        public void Stop() { }
+        public void Play() { on = true; }
+        public void Stop() { on = false; }
         public Color32[] GetPixels32() { return picture.GetPixels32(); }
     }
 

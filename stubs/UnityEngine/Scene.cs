@@ -109,6 +109,11 @@ namespace UnityEngine
             return ((GameObject)original).Clone(null);
         }
 
+        /// <summary>Frees what the engine holds for an object; here that is the garbage collector's.</summary>
+        public static void Destroy(Object obj)
+        {
+        }
+
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).Where(type.IsInstanceOfType).ToArray();
