@@ -15,7 +15,7 @@ using Xunit;
 /// </summary>
 public abstract class GameTest : IDisposable
 {
-    protected static readonly string Root = Path.Combine(Path.GetTempPath(), "gametests" + Environment.ProcessId);
+    protected static readonly string Root = Path.Combine(Path.GetTempPath(), "game_tests" + Environment.ProcessId);
     protected static readonly string Packaged = AppContext.BaseDirectory + "StreamingAssets";
     protected readonly List<string> logs = new List<string>();
 

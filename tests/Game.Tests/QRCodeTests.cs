@@ -26,13 +26,19 @@ public class QRCodeTests : GameTest
         LuaManager.inst.lua.DoString("function OnScan(text) print('scanned: ' .. text) end");
         ScannerQRCode.SetLuaCallback(LuaManager.inst.lua.GetFunction("OnScan"));
         WebCamTexture.picture = new Texture2D(64, 64);
-        new GameObject("Scanner", typeof(ScannerQRCode));
+        var scanner = new GameObject("Scanner", typeof(ScannerQRCode));
         Engine.RunUntil(() => false, 0.5f);
         Assert.False(Logged("scanned:"));
+        Assert.True(WebCamTexture.on);
+        scanner.SetActive(false);
+        Assert.False(WebCamTexture.on);
+        scanner.SetActive(true);
+        Assert.True(WebCamTexture.on);
 
         WebCamTexture.picture = CreateQRCode.createQRCode("room 42").texture;
         Run(() => Logged("scanned: room 42"));
         Engine.RunUntil(() => false, 0.5f);
         Assert.Equal(1, Count("scanned:"));
+        Assert.False(WebCamTexture.on);
     }
 }

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using LuaFramework;
 using Servers;
 using UnityEngine;
@@ -50,11 +52,26 @@ public class UpdateTests : GameTest
             Assert.Equal(1, Count("UpdateManager.ConnectUpdateTimeOut()"));
             Assert.False(Logged("ConnectUpdateCallBack"));
 
+            const string closed = "已经成功断开与版本服务连接！";
+            int closes = Count(closed);
+            var closing = new TcpListener(IPAddress.Loopback, 0);
+            closing.Start();
+            new ConnectUpdate().ConnectUpdateServer("127.0.0.1", ((IPEndPoint)closing.LocalEndpoint).Port, 7, 2);
+            using (var peer = closing.AcceptTcpClient())
+            {
+                peer.GetStream().ReadExactly(new byte[34]);
+            }
+            closing.Stop();
+            Run(() => Count(closed) == closes + 1);
+
             new ConnectUpdate().ConnectUpdateServer("no.such.host.invalid", server.Port, 7, 2);
             Assert.True(Logged("Parse ip from no.such.host.invalid failed"));
             server.Dispose();
-            new ConnectUpdate().ConnectUpdateServer("127.0.0.1", server.Port, 7, 2);
+            var refused = new ConnectUpdate();
+            refused.ConnectUpdateServer("127.0.0.1", server.Port, 7, 2);
             Run(() => Logged("连接版本服务器失败！"));
+            refused.SendData();
+            Assert.Equal(closes + 2, Count(closed));
         }
     }
 
@@ -156,5 +173,17 @@ public class UpdateTests : GameTest
 
         GameManager.DownloadGameModule("poker", cdn.Url, LuaManager.inst.lua.GetFunction("Module"));
         Run(() => Logged("module: noupdate"));
+
+        Directory.CreateDirectory(cdnRoot + "/cards");
+        File.WriteAllText(cdnRoot + "/cards/cardsAssetsList.ini", "cards.u3d=v1,10\n");
+        foreach (bool ok in new[] { true, false })
+        {
+            GameManager.DownloadGameModule("cards", cdn.Url, LuaManager.inst.lua.GetFunction("Module"));
+            Run(() => Main.inst.isShowMsgBox);
+            (ok ? Main.inst.okButton : Main.inst.cancelButton).onClick.Invoke();
+            Run(() => Count("module: noRemoteCfg") == (ok ? 2 : 3));
+        }
+        Assert.DoesNotContain("module: 1.0", logs.SkipWhile(l => l != "module: noupdate"));
+        Assert.False(File.Exists(Util.dataPath + "cards/cardsAssetsList.ini"));
     }
 }

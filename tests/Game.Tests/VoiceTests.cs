@@ -111,14 +111,22 @@ public class VoiceTests : GameTest
         }
     }
 
-    static byte[] Packet(int num, int index, int total, int dataLength)
+    static byte[] Packet(int num, int index, int total, int dataLength, byte[] data = null)
     {
         var packet = new byte[4024];
+        data?.CopyTo(packet, 20);
         foreach (var (offset, value) in new[] { (0, 9), (4, num), (8, index), (12, total), (16, 1), (4020, dataLength) })
         {
             BitConverter.GetBytes(value).CopyTo(packet, offset);
         }
         return packet;
+    }
+
+    /// <summary>One packet holding the first second of the tone, Speex-encoded.</summary>
+    static byte[] OneSecondPacket()
+    {
+        byte[] speex = SpeexInterface.SpeexEncode(Microphone.samples.Take(8000).ToArray());
+        return Packet(1, 1, speex.Length, speex.Length, speex);
     }
 
     [Fact]
@@ -127,18 +135,21 @@ public class VoiceTests : GameTest
         VoiceChatUtl.RevClipData(new byte[100]);
         VoiceChatUtl.RevClipData(Packet(1, 1, 100, 5000));
         VoiceChatUtl.RevClipData(Packet(1, 1, 5000, 100));
-        Frames(3);
+        VoiceChatUtl.RevClipData(Packet(1, 1, 0, 0));
+        VoiceChatUtl.RevClipData(OneSecondPacket());
+        Frames(6);
         Assert.True(Logged("CollectClipData packet too short"));
         Assert.True(Logged("CollectClipData data length Error"));
         Assert.True(Logged("CollectClipData total length Error"));
-        Assert.Empty(AudioSource.played);
+        Assert.True(Logged("Length of created clip must be larger than 0"));
+        Assert.Equal(8000, AudioSource.played.Single().samples);
     }
 
     [Fact]
     public void OnePacketTheDebugPairAndTheCurrentRecordingPlay()
     {
         Record();
-        VoiceChatUtl.PlayClipData(Packet(1, 1, 0, 0));
+        VoiceChatUtl.PlayClipData(OneSecondPacket());
         VoiceChatUtl.SaveData2Local();
         Assert.True(File.Exists(Application.persistentDataPath + "/AssetsFiles/soundfile.wav"));
         VoiceChatUtl.PlayLocalClipData();

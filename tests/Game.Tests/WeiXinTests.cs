@@ -133,9 +133,13 @@ public class WeiXinTests : GameTest
         Assert.Equal(new[] { "", "no iOS", "", "", "" }, new[] { sdk.GetData(), sdk.GetIPhoneUUID(), sdk.GetiOSRoomID(), sdk.GetiOSUserID(), sdk.GetiOSGameID() });
         Assert.Equal(1.0f, sdk.GetMoblieBattery());
         Assert.True(WeiXinUtl.CheckWXUseable());
+        var qp = qpwx.GetComponent<QPWX>();
+        Application.platform = RuntimePlatform.Android;
+        qp.WebCallBack();
 
         Application.platform = RuntimePlatform.IPhonePlayer;
         Assert.Throws<DllNotFoundException>(() => sdk.GetData());
         Assert.Throws<DllNotFoundException>(() => WeiXinUtl.CheckWXUseable());
+        Assert.Throws<DllNotFoundException>(() => qp.WebCallBack());
     }
 }
