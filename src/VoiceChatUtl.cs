@@ -19,7 +19,7 @@ public class VoiceChatUtl : MonoBehaviour
 	private const int SPEEX_CODE = 18010;		//speex编码
 	private const int SPEEX_QUALITY = 8;
 	/// <summary>
-	/// Must match SizeConst on VoiceData.data. With Pack = 1 a packet marshals to 5 ints + 4000
+	/// The size of VoiceData.data (its SizeConst). With Pack = 1 a packet marshals to 5 ints + 4000
 	/// bytes + 1 int = 4024 bytes.
 	/// </summary>
 	private const int PACKAGE_DATA_SIZE = 4000; 
@@ -188,7 +188,7 @@ public class VoiceChatUtl : MonoBehaviour
 		// With no socket, packets are dropped without notice.
 		if (socketClient != null) {
 			byte[] voiceBytes = StructToBytes (voiceData);
-			socketClient.SendVoice(request_cmd, voiceBytes, 4, roomid);	
+			socketClient.SendVoice(request_cmd, voiceBytes, (byte)NODE_TYPE.NODE_TYPE_GS, roomid);	
 		}
 	}
 
@@ -203,7 +203,7 @@ public class VoiceChatUtl : MonoBehaviour
 		ushort request_cmd = 0x27A3;
 		if (socketClient != null) {
 			byte[] voiceBytes = StructToBytes (voiceData);
-			socketClient.SendVoice(request_cmd, voiceBytes, 4, id);	
+			socketClient.SendVoice(request_cmd, voiceBytes, (byte)NODE_TYPE.NODE_TYPE_GS, id);	
 		}
 	}
 
@@ -530,7 +530,7 @@ public class VoiceChatUtl : MonoBehaviour
 		public int package_index;
 		public int totalData_length;
 		public int audioLength;
-		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 4000)]
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = PACKAGE_DATA_SIZE)]
 		public byte [] data;
 		public int data_length;
 	}

@@ -14,7 +14,7 @@ namespace LuaFramework
         {
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
             Screen.fullScreen = true;
-            Application.targetFrameRate = 60;
+            Application.targetFrameRate = AppConst.GameFrameRate;
             CheckBuildTime();
         }
 
@@ -315,7 +315,7 @@ namespace LuaFramework
 
         IEnumerator ExtractFile(string name, bool isFiles = false)
         {
-            if ((isFiles || name.EndsWith(".u3d") || name.EndsWith(".mp4")) && IsUnderFolder(Util.dataPath, name))
+            if ((isFiles || name.EndsWith(AppConst.ExtName) || name.EndsWith(".mp4")) && IsUnderFolder(Util.dataPath, name))
             {
                 AssetBundle bundle = null;
                 string filePath = Util.dataPath + name;
@@ -436,10 +436,10 @@ namespace LuaFramework
                 yield break;
             }
 
-            bool BigVersionNeedsUpdate = serverBagVersion > 2;
+            bool BigVersionNeedsUpdate = serverBagVersion > AppConst.Version;
             this.BigVersionUpdated = BigVersionNeedsUpdate;
 
-            if (serverBagVersion <= 2) //无 ref资源没有更新
+            if (serverBagVersion <= AppConst.Version) //无 ref资源没有更新
             {
                 UpdateResourceFinish(false);
                 yield break;
@@ -566,7 +566,7 @@ namespace LuaFramework
             foreach (var de in map)
             {
                 string name = de.Key;
-                if (name.EndsWith(".u3d"))
+                if (name.EndsWith(AppConst.ExtName))
                 {
                     string local_name = TrimFromUnderscore(name);
                     if (!IsUnderFolder(Util.dataPath, name) || !IsUnderFolder(Util.dataPath, local_name))
@@ -661,7 +661,7 @@ namespace LuaFramework
 
         private string TrimFromUnderscore(string input)
         {
-            return input.Substring(0, input.IndexOf('_')) + ".u3d";
+            return input.Substring(0, input.IndexOf('_')) + AppConst.ExtName;
         }
 
         private static bool IsUnderFolder(string folder, string name)
@@ -785,7 +785,7 @@ namespace LuaFramework
                 foreach (var de in remoteModuleFilesMap)
                 {
                     string name = de.Key;
-                    if (name.EndsWith(".u3d") && IsUnderFolder(Util.dataPath + gameName, name))
+                    if (name.EndsWith(AppConst.ExtName) && IsUnderFolder(Util.dataPath + gameName, name))
                     {
                         needDownloadFiles.Add(name);
                     }
@@ -796,7 +796,7 @@ namespace LuaFramework
                 foreach (var de in remoteModuleFilesMap)
                 {
                     string name = de.Key;
-                    if (name.EndsWith(".u3d") && IsUnderFolder(Util.dataPath + gameName, name))
+                    if (name.EndsWith(AppConst.ExtName) && IsUnderFolder(Util.dataPath + gameName, name))
                     {
                         if (!File.Exists(Util.dataPath + gameName + "/" + name) ||
                             !localModuleFilesMap.ContainsKey(name) || de.Value != localModuleFilesMap[name])
@@ -904,7 +904,7 @@ namespace LuaFramework
 
         IEnumerator ModuleExtractFile(string gameName, string fileName)
         {
-            if (fileName.EndsWith(".u3d"))
+            if (fileName.EndsWith(AppConst.ExtName))
             {
                 AssetBundle bundle = null;
                 string filePath = Util.dataPath + gameName + "/" + fileName;
@@ -984,7 +984,7 @@ namespace LuaFramework
         const string apkFailRetry = "新版本程序下载失败，是否确认重试？\n（取消则退出游戏）";
         const string versionServerConnError = "连接版本服务器失败，是否确认重试？\n（取消则退出游戏）";
         const string updateServerConnError = "连接更新服务器失败，是否确认重试？";
-        const string Timestamp = "2017-05-19 12:17:04";
+        const string Timestamp = ResBuildTime.BuildTime;
 
         Dictionary<string, string> filesMap = new Dictionary<string, string>();
 
