@@ -40,8 +40,7 @@ public class ConnectUpdate
         _nGameID = gameid;
         _lPlatform = lplatform;
 
-        string file = string.Empty;
-        file = "/mnt/sdcard/qp.game.cache/UpdateServer.txt";
+        string file = "/mnt/sdcard/qp.game.cache/UpdateServer.txt";
         if (File.Exists(file))
         {
             string[] callBack = File.ReadAllText(file).Split(':');
@@ -248,14 +247,11 @@ public class ConnectUpdate
     {
         if (clientSocket.Connected)
         {
-            ReqFullVersion struct_FullVersionLen;
-
             ReqFullVersion t = new ReqFullVersion();
             t.nGameID = _nGameID;
             t.lPlatform = _lPlatform;
-            struct_FullVersionLen = t;
             byte[] data_FullVersionLen = System.BitConverter.GetBytes(FullVersionLen);
-            byte[] headInfo = MakeHeader(struct_FullVersionLen);
+            byte[] headInfo = MakeHeader(t);
 
             var arr = data_FullVersionLen.Concat(headInfo).ToArray();
 

@@ -15,10 +15,9 @@ public class CreateQRCode
         // null input, the texture's initial contents come back as the sprite.
         Texture2D encoded = new Texture2D(256, 256);
 
-        string textForEncoding = qrCodeStr;
-        if (textForEncoding != null)
+        if (qrCodeStr != null)
         {
-            var color32 = Encode(textForEncoding, encoded.width, encoded.height);
+            var color32 = Encode(qrCodeStr, encoded.width, encoded.height);
             encoded.SetPixels32(color32);
             encoded.Apply();
         }

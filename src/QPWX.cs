@@ -238,7 +238,7 @@ public class QPWX : AndroidBehaviour<QPWX>
 
     public static void Unity2Java(string method, string message, bool isLong)
     {
-        AndroidBehaviour<QPWX>.instance.CallStatic(method, message, isLong);
+        instance.CallStatic(method, message, isLong);
     }
     public void Plugins()
     {
@@ -252,9 +252,7 @@ public class QPWX : AndroidBehaviour<QPWX>
     public bool CheckWXUseable()
     {
         // There is no Android path here; the entry point comes only from the iOS binary.
-        bool useable = CheckWeChatUseable();
-
-        return useable;
+        return CheckWeChatUseable();
     }
     /// <summary>
     /// 记录微信网页调用情况

@@ -26,7 +26,7 @@ public class VoiceChatUtl : MonoBehaviour
 	private static bool isSpeex = true;
 
 	public static SocketClient socketClient = null;
-	private static System.Collections.Generic.Dictionary<int, List<VoiceData>> voiceDict;
+	private static Dictionary<int, List<VoiceData>> voiceDict;
 	static Dictionary<int, AudioClip> userAudioClips = new Dictionary<int, AudioClip>();
 	private static List<byte[]> voiceCacheList;
 
@@ -139,7 +139,7 @@ public class VoiceChatUtl : MonoBehaviour
 		int dataLength = clipData.Length;
 		// Ceiling division. For example, 9500 bytes gives 2 full packets plus 1 more, so pkgNum is
 		// 3.
-		int pkgNum = (int)(dataLength / PACKAGE_DATA_SIZE);
+		int pkgNum = dataLength / PACKAGE_DATA_SIZE;
 		if (dataLength % PACKAGE_DATA_SIZE != 0) {
 			pkgNum += 1;
 		}
@@ -307,10 +307,10 @@ public class VoiceChatUtl : MonoBehaviour
 		if (voiceData.package_index < voiceData.package_num) {
 			return;
 		}
-		System.Collections.Generic.List<VoiceData> voiceList1 = voiceDict[voiceData.user_id];
+		List<VoiceData> voiceList1 = voiceDict[voiceData.user_id];
 		// Bounds totalData_length by what the collected packets can hold, so the buffer below
 		// never grows past the received data.
-		if (voiceData.totalData_length < 0 || (long)voiceData.totalData_length > (long)voiceList1.Count * PACKAGE_DATA_SIZE) {
+		if (voiceData.totalData_length < 0 || voiceData.totalData_length > (long)voiceList1.Count * PACKAGE_DATA_SIZE) {
 			Debug.LogError("CollectClipData total length Error");
 			voiceList1.Clear();
 			voiceDict.Remove(voiceData.user_id);
@@ -352,8 +352,7 @@ public class VoiceChatUtl : MonoBehaviour
 			floatData = new float[data.Length];
 			System.Buffer.BlockCopy(data, 0, floatData, 0, floatData.Length);
 		}
-		AudioClip buyClipInMem = null;
-		buyClipInMem = AudioClip.Create("PlayClipData", floatData.Length, 1, RECORD_SAMPLE_RATE, false);
+		AudioClip buyClipInMem = AudioClip.Create("PlayClipData", floatData.Length, 1, RECORD_SAMPLE_RATE, false);
 		buyClipInMem.SetData(floatData, 0);
 
 		// Replaces this user's previous clip, so PlayLastVoiceClip always replays the latest
@@ -386,8 +385,7 @@ public class VoiceChatUtl : MonoBehaviour
 			floatData = new float[data.Length];
 			System.Buffer.BlockCopy(data, 0, floatData, 0, floatData.Length);
 		}
-		AudioClip buyClipInMem = null;
-		buyClipInMem = AudioClip.Create("PlayClipData", floatData.Length, 1, RECORD_SAMPLE_RATE, false);
+		AudioClip buyClipInMem = AudioClip.Create("PlayClipData", floatData.Length, 1, RECORD_SAMPLE_RATE, false);
 		buyClipInMem.SetData(floatData, 0);
 
 		AudioSource.PlayClipAtPoint(buyClipInMem, new Vector3(0,0,0));
@@ -438,8 +436,7 @@ public class VoiceChatUtl : MonoBehaviour
 			floatData = new float[data.Length];
 			System.Buffer.BlockCopy(data, 0, floatData, 0, floatData.Length);
 		}
-		AudioClip buyClipInMem = null;
-		buyClipInMem = AudioClip.Create("playRecordClip", floatData.Length, 1, RECORD_SAMPLE_RATE, false);
+		AudioClip buyClipInMem = AudioClip.Create("playRecordClip", floatData.Length, 1, RECORD_SAMPLE_RATE, false);
 		buyClipInMem.SetData(floatData, 0);
 
 		AudioSource.PlayClipAtPoint(buyClipInMem,new Vector3(0, 0,0));

@@ -515,7 +515,7 @@ namespace LuaFramework
                     {
                         if (isConfirmOk)
                         {
-                            yield return ThreadManager.DownloadFile(appAddr, apkPath, new MessageFunc(new CSFunction(apkPro.CompleteFunc)), new MessageFunc(new CSFunction(apkPro.ProgressFunc)));
+                            yield return ThreadManager.DownloadFile(appAddr, apkPath, new MessageFunc(apkPro.CompleteFunc), new MessageFunc(apkPro.ProgressFunc));
                             if (Util.HasFile(apkPath))
                             {
                                 Client.InstallAPK(apkPath);
@@ -586,8 +586,8 @@ namespace LuaFramework
                 if (isConfirmOk)
                 {
                     ABDownloadProgress pro = new ABDownloadProgress();
-                    MessageFunc dling = new MessageFunc(new CSFunction(pro.MessageFunc));
-                    MessageFunc comp = new MessageFunc(new CSFunction(pro.CompleteFunc));
+                    MessageFunc dling = new MessageFunc(pro.MessageFunc);
+                    MessageFunc comp = new MessageFunc(pro.CompleteFunc);
 
                     pro.totalCount = needDownloadFiles.Count;
 
@@ -706,12 +706,12 @@ namespace LuaFramework
                             }
                             else
                             {
-                                sw.WriteLine((lines[i].Trim()));
+                                sw.WriteLine(lines[i].Trim());
                             }
                         }
                         else
                         {
-                            sw.WriteLine((lines[i].Trim()));
+                            sw.WriteLine(lines[i].Trim());
                         }
                     }
                 }
@@ -878,7 +878,7 @@ namespace LuaFramework
         {
             startCllback.Call(0);
             int abDownloaded = 0;
-            MessageFunc comp = new MessageFunc(new CSFunction(pro.CompleteFunc));
+            MessageFunc comp = new MessageFunc(pro.CompleteFunc);
             foreach (string name in needDownloadFiles)
             {
                 pro.current = abDownloaded;
@@ -890,7 +890,7 @@ namespace LuaFramework
                 else
                 {
                     abDownloaded++;
-                    float process = (float)abDownloaded / (float)needDownloadFiles.Count;
+                    float process = (float)abDownloaded / needDownloadFiles.Count;
                     startCllback.Call(process);
                 }
             }

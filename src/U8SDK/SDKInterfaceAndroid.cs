@@ -93,8 +93,7 @@ namespace U8SDK
         public void SubmitGameData(SDKExtraGameData data)
         {
             // Game data and pay parameters cross the bridge as JSON strings.
-            var param = data.toJSON();
-            SDKCall("submitGameData", param);
+            SDKCall("submitGameData", data.toJSON());
         }
 
         public void SDKExit()
@@ -129,8 +128,7 @@ namespace U8SDK
 
         public void Pay(SDKPayParams data)
         {
-            var payParam = data.toJSON();
-            SDKCall("pay", payParam);
+            SDKCall("pay", data.toJSON());
         }
     }
 }

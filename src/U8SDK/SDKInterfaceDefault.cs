@@ -25,14 +25,12 @@ namespace U8SDK
 		public string GetGlobalConfig()
 		{
 		    // Properties-style text with one key=value entry per line.
-		    string config =
-		        @"U8_SDK_VERSION_CODE=1
+		    return @"U8_SDK_VERSION_CODE=1
 U8_Channel=0
 U8_APPID=1
 U8_APPKEY = YOUR_APP_KEY
 U8_AUTH_URL = http://sdk-server.example:8080/u8server/user/getToken
 U8_ORDER_URL = http://sdk-server.example:8080/u8server/pay/getOrderID";
-            return config;
 		}
 
 		public void InitSDK()

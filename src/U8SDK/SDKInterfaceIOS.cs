@@ -17,20 +17,17 @@ namespace U8SDK
 
 		public int GetChannelID()
 		{
-		    var result = 0;
-		    return result;
+		    return 0;
 		}
 
 		public string GetGlobalConfig()
 		{
-		    var result = string.Empty;
-		    return result;
+		    return string.Empty;
 		}
 
         public string getSDKVersionCode()
         {
-            var result = string.Empty;
-            return result;
+            return string.Empty;
         }
 
 		public void Login()
