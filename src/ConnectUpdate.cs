@@ -43,9 +43,9 @@ public class ConnectUpdate
         string file = "/mnt/sdcard/qp.game.cache/UpdateServer.txt";
         if (File.Exists(file))
         {
-            string[] callBack = File.ReadAllText(file).Split(':');
-            IP = callBack[0];
-            Port = int.Parse(callBack[1]);
+            string[] ipAndPort = File.ReadAllText(file).Split(':');
+            IP = ipAndPort[0];
+            Port = int.Parse(ipAndPort[1]);
         }
 
         IPAddress ip;
@@ -147,11 +147,11 @@ public class ConnectUpdate
             {
                 lLen = 0;
                 Int16 len = System.BitConverter.ToInt16(headData, 0);
-                SocketData SocketDataCallback = new SocketData();
-                SocketDataCallback.bodySize = len;
-                SocketDataCallback.bodyData = new byte[len];
-                clientSocket.BeginReceive(SocketDataCallback.bodyData, 0, SocketDataCallback.bodySize, SocketFlags.None,
-                    new AsyncCallback(Receive), SocketDataCallback);
+                SocketData socketData = new SocketData();
+                socketData.bodySize = len;
+                socketData.bodyData = new byte[len];
+                clientSocket.BeginReceive(socketData.bodyData, 0, socketData.bodySize, SocketFlags.None,
+                    new AsyncCallback(Receive), socketData);
             }
             else
             {
@@ -179,27 +179,27 @@ public class ConnectUpdate
             {
                 return;
             }
-            SocketData SocketDataCallback = asyncConnect.AsyncState as SocketData;
+            SocketData socketData = asyncConnect.AsyncState as SocketData;
             int received = clientSocket.EndReceive(asyncConnect);
             if (received == 0)
             {
                 DisConnect();
                 return;
             }
-            SocketDataCallback.nowSize += received;
-            if (SocketDataCallback.nowSize == SocketDataCallback.bodySize)
+            socketData.nowSize += received;
+            if (socketData.nowSize == socketData.bodySize)
             {
                 //保存数据到缓存
-                if (SocketDataCallback.bodySize > 0)
+                if (socketData.bodySize > 0)
                 {
-                    byte[] reveData = new byte[SocketDataCallback.bodySize];
-                    Array.Copy(SocketDataCallback.bodyData, 0, reveData, 0, SocketDataCallback.bodySize);
+                    byte[] reveData = new byte[socketData.bodySize];
+                    Array.Copy(socketData.bodyData, 0, reveData, 0, socketData.bodySize);
                     ReqFullVersion RFV = GetReqFullVersion(reveData);
-                    string info1 = string.Format("获得版本信息=> lBigVersion:{0}\nlPlatform:{1}\nlReserved1:{2}\nlUpdateFlag:{3}" +
+                    string info = string.Format("获得版本信息=> lBigVersion:{0}\nlPlatform:{1}\nlReserved1:{2}\nlUpdateFlag:{3}" +
                         "\nlVersion:{4}\nlVersionSize:{5}\nError:{6}\nGameID:{7}",
                         RFV.lBigVersion, RFV.lPlatform, RFV.lReserved1, RFV.lUpdateFlag, RFV.lVersion, 
                         RFV.lVersionSize, RFV.nError, RFV.nGameID);
-                    Util.Log(info1);
+                    Util.Log(info);
                     try
                     {
                         lock (locker)
@@ -228,9 +228,9 @@ public class ConnectUpdate
             else
             {
                 //还有数据
-                clientSocket.BeginReceive(SocketDataCallback.bodyData, SocketDataCallback.nowSize,
-                                        SocketDataCallback.bodySize - SocketDataCallback.nowSize, SocketFlags.None,
-                                        new AsyncCallback(Receive), SocketDataCallback);
+                clientSocket.BeginReceive(socketData.bodyData, socketData.nowSize,
+                                        socketData.bodySize - socketData.nowSize, SocketFlags.None,
+                                        new AsyncCallback(Receive), socketData);
             }
         }
         catch (Exception e)
@@ -247,11 +247,11 @@ public class ConnectUpdate
     {
         if (clientSocket.Connected)
         {
-            ReqFullVersion t = new ReqFullVersion();
-            t.nGameID = _nGameID;
-            t.lPlatform = _lPlatform;
+            ReqFullVersion request = new ReqFullVersion();
+            request.nGameID = _nGameID;
+            request.lPlatform = _lPlatform;
             byte[] data_FullVersionLen = System.BitConverter.GetBytes(FullVersionLen);
-            byte[] headInfo = MakeHeader(t);
+            byte[] headInfo = MakeHeader(request);
 
             var arr = data_FullVersionLen.Concat(headInfo).ToArray();
 

@@ -11,22 +11,7 @@ public static class DelegateFactory
 {
 	delegate Delegate DelegateValue(LuaFunction func);
 	static Dictionary<Type, DelegateValue> dict = new Dictionary<Type, DelegateValue>();	
-	static UnityEngine.Application.LogCallback da;
-	static UnityEngine.Application.AdvertisingIdentifierCallback db;
-	static UnityEngine.RectTransform.ReapplyDrivenProperties dc;
-	static UnityEngine.Camera.CameraCallback dd;
-	static UnityEngine.AudioClip.PCMReaderCallback de;
-	static UnityEngine.AudioClip.PCMSetPositionCallback df;
-	static UnityEngine.Events.UnityAction dg;
-	static UnityEngine.UI.InputField.OnValidateInput dh;
-	static CSFunction di;
-	static U8SDK.SDKAuthSucHandler dj;
-	static U8SDK.SDKLoginHandler dk;
-	static U8SDK.SDKLogoutHandler dl;
-	static U8SDK.SDKSwitchLoginHandler dm;
-	static Action<U8SDK.SDKPayParams> dn;
 
-	
 	static DelegateFactory()
 	{
         Register();

@@ -307,23 +307,23 @@ public class VoiceChatUtl : MonoBehaviour
 		if (voiceData.package_index < voiceData.package_num) {
 			return;
 		}
-		List<VoiceData> voiceList1 = voiceDict[voiceData.user_id];
+		List<VoiceData> userVoiceList = voiceDict[voiceData.user_id];
 		// Bounds totalData_length by what the collected packets can hold, so the buffer below
 		// never grows past the received data.
-		if (voiceData.totalData_length < 0 || voiceData.totalData_length > (long)voiceList1.Count * PACKAGE_DATA_SIZE) {
+		if (voiceData.totalData_length < 0 || voiceData.totalData_length > (long)userVoiceList.Count * PACKAGE_DATA_SIZE) {
 			Debug.LogError("CollectClipData total length Error");
-			voiceList1.Clear();
+			userVoiceList.Clear();
 			voiceDict.Remove(voiceData.user_id);
 			return;
 		}
 		byte[] byteData = new byte[voiceData.totalData_length];
 		int offSet = 0;
-		for (int i = 0; i < voiceList1.Count; i++) {
-			VoiceData voice = voiceList1[i];
+		for (int i = 0; i < userVoiceList.Count; i++) {
+			VoiceData voice = userVoiceList[i];
 			// Stops before a packet's data_length would copy past the end of byteData.
 			if (voice.data_length > byteData.Length - offSet) {
 				Debug.LogError("CollectClipData length Error");
-				voiceList1.Clear();
+				userVoiceList.Clear();
 				voiceDict.Remove(voiceData.user_id);
 				return;
 			}
@@ -338,7 +338,7 @@ public class VoiceChatUtl : MonoBehaviour
 
 		PlayCollectedData(voiceData.user_id, byteData,voiceData.audioLength);
 
-		voiceList1.Clear();
+		userVoiceList.Clear();
 		voiceDict.Remove(voiceData.user_id);
 	}
 
